@@ -26,7 +26,7 @@ namespace PrettyCurves
 
             // A sibling file named "<name>Info.ani" marks the image as an animation strip; its
             // first line is the frame count.
-            string aniPath = dict + "/" + fileNoExt + "Info.ani";
+            string aniPath = Path.Combine(dict, fileNoExt + "Info.ani");
 
             if (File.Exists(aniPath))
             {

@@ -9,7 +9,7 @@ namespace PrettyCurves
         {
             Game game = new Game();
             // Runs the update and render loop, asking for 60 updates per second.
-            game.Run(1 / 60.0);
+            game.Run(60.0);
         }
     }
 }
