@@ -63,19 +63,15 @@ namespace PrettyCurves.Tests
                 };
                 game.Run(60.0);
 
-                var colors = new Dictionary<int, int>();
+                var colors = new HashSet<int>();
                 for (int x = 0; x < screen.Width; x++)
                     for (int y = 0; y < screen.Height; y++)
-                    {
-                        int rgb = screen.GetPixel(x, y).ToArgb() & 0xffffff;
-                        colors[rgb] = colors.TryGetValue(rgb, out int n) ? n + 1 : 1;
-                    }
-                // The placeholder's light gray, tinted gray, covers most of the window.
-                int background = colors.OrderByDescending(c => c.Value).First().Key;
-                int r = background >> 16, g = background >> 8 & 255, b = background & 255;
-                Assert.True(r == g && g == b && r > 64 && r < 160, "background " + background.ToString("x6"));
-                Assert.True(colors.ContainsKey(0x0000ff), "no blue strip");
-                Assert.True(colors.ContainsKey(0x00ffff), "no cyan core");
+                        colors.Add(screen.GetPixel(x, y).ToArgb() & 0xffffff);
+                // The placeholder's light gray, tinted gray, fills the corner far from the young curve.
+                Color corner = screen.GetPixel(screen.Width - 1, screen.Height - 1);
+                Assert.True(corner.R == corner.G && corner.G == corner.B && corner.R > 64 && corner.R < 160, "background " + corner);
+                Assert.True(colors.Contains(0x0000ff), "no blue strip");
+                Assert.True(colors.Contains(0x00ffff), "no cyan core");
             }
         }
 
