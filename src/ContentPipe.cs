@@ -49,7 +49,7 @@ namespace PrettyCurves
             GL.BindTexture(TextureTarget.Texture2D, texId);
             // LockBits with a sourceRec outside the bitmap bounds throws, so the crop must fit the
             // image.
-            var bmp = new Bitmap(filename);
+            using (var bmp = new Bitmap(filename))
             {
                 BitmapData data;
                 if (sourceRec.HasValue)

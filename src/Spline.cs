@@ -33,6 +33,7 @@ namespace PrettyCurves
             {
                 GL.Begin(PrimitiveType.TriangleStrip);
                 GL.Color4(color);
+                Vector2 last = Vector2.Zero;
                 for (int i = 0; i < points.Count; i++)
                 {
                     Vector2 p;
@@ -47,9 +48,9 @@ namespace PrettyCurves
                     {
                         p = (points[i] - points[i - 1]).PerpendicularRight;
                     }
-                    // A zero-length segment, such as a repeated point, yields a NaN normal here.
-                    p.Normalize();
-                    p *= width;
+                    // A zero-length segment, such as a repeated point, keeps the previous normal.
+                    p = p == Vector2.Zero ? last : p.Normalized() * width;
+                    last = p;
                     GL.Vertex2(points[i] + p);
                     GL.Vertex2(points[i] - p);
                 }

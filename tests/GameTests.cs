@@ -1,4 +1,5 @@
 using OpenTK;
+using OpenTK.Graphics.OpenGL;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -72,6 +73,24 @@ namespace PrettyCurves.Tests
                 Assert.True(corner.R == corner.G && corner.G == corner.B && corner.R > 64 && corner.R < 160, "background " + corner);
                 Assert.True(colors.Contains(0x0000ff), "no blue strip");
                 Assert.True(colors.Contains(0x00ffff), "no cyan core");
+            }
+        }
+
+        [Fact]
+        public void ARepeatedPointKeepsTheStripWhole()
+        {
+            using (var window = new GameWindow(100, 100))
+            {
+                // Default matrices: the strip crosses the middle in clip space.
+                var spline = new Spline(new Vector2(-0.8f, 0));
+                spline.AddPoint(Vector2.Zero);
+                spline.AddPoint(Vector2.Zero);
+                spline.AddPoint(new Vector2(0.8f, 0));
+                GL.Clear(ClearBufferMask.ColorBufferBit);
+                spline.Draw(Color.Blue, 0.1f);
+                var pixel = new byte[4];
+                GL.ReadPixels(75, 50, 1, 1, PixelFormat.Rgba, PixelType.UnsignedByte, pixel);
+                Assert.Equal(255, pixel[2]);
             }
         }
 
