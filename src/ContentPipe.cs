@@ -22,11 +22,11 @@ namespace PrettyCurves
             bool hasInfo = false;
             int frames = 1;
             string fileNoExt = Path.GetFileNameWithoutExtension(filename);
-            string dict = Path.GetDirectoryName(filename);
+            string directory = Path.GetDirectoryName(filename);
 
             // A sibling file named "<name>Info.ani" marks the image as an animation strip; its
             // first line is the frame count.
-            string aniPath = Path.Combine(dict, fileNoExt + "Info.ani");
+            string aniPath = Path.Combine(directory, fileNoExt + "Info.ani");
 
             if (File.Exists(aniPath))
             {
@@ -74,16 +74,16 @@ namespace PrettyCurves
                     PixelType.UnsignedByte,
                     data.Scan0);
                 //Uiteindelijk, de texture zelf.
-                Texture2D fkTexture;
+                Texture2D texture;
                 if (!hasInfo)
                 {
-                    fkTexture = new Texture2D(filename, texId, data.Width, data.Height);
+                    texture = new Texture2D(filename, texId, data.Width, data.Height);
                 }
                 else
                 {
                     // Animated textures get the frame count from the .ani file plus a fixed 50.0f
                     // per frame.
-                    fkTexture = new Texture2D(filename,
+                    texture = new Texture2D(filename,
                         texId, data.Width, data.Height,
                         frames, 50.0f);
                 }
@@ -93,10 +93,10 @@ namespace PrettyCurves
                 // These filter calls act on the still-bound texture, so no other texture may be
                 // bound between here and the upload.
                 GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter,
-                    pixelated ? (int)TextureMinFilter.Nearest : (int)TextureMagFilter.Linear);
+                    pixelated ? (int)TextureMinFilter.Nearest : (int)TextureMinFilter.Linear);
                 GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter,
                     pixelated ? (int)TextureMagFilter.Nearest : (int)TextureMagFilter.Linear);
-                return fkTexture;
+                return texture;
             }
         }
     }
