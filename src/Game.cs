@@ -74,8 +74,8 @@ namespace PrettyCurves
         /// </summary>
         private void AddToSpline()
         {
-            Vector2 normalizedMove = new Vector2((float) Math.Cos(currentDir) * currentSpeed, (float) Math.Sin(currentDir) * currentSpeed);
-            Line newLine = new Line(currentPos, currentPos + normalizedMove);
+            Vector2 move = new Vector2((float) Math.Cos(currentDir) * currentSpeed, (float) Math.Sin(currentDir) * currentSpeed);
+            Line newLine = new Line(currentPos, currentPos + move);
             Vector2 intersection;
             bool foundCollision = false;
             //Eerst kijken of we botsen
@@ -104,7 +104,7 @@ namespace PrettyCurves
             }
             else
             {
-                currentPos += normalizedMove;
+                currentPos += move;
                 // The radius change starts at -1 and rises by 0.003 per step, so the curve first
                 // tightens, then loosens ever faster.
                 currentRadiusChange += 0.003f;
@@ -114,7 +114,7 @@ namespace PrettyCurves
                     currentRadius = 3;
                 // Reduces to currentSpeed / currentRadius radians; e.g. speed 3 at radius 100
                 // turns 0.03 rad per step.
-                float angleSpeed = (float) (currentSpeed / ((2 * Math.PI * currentRadius))) * (float) Math.PI * 2;
+                float angleSpeed = (float) (currentSpeed / (2 * Math.PI * currentRadius)) * (float) Math.PI * 2;
                 currentDir += currentRight ? angleSpeed : -angleSpeed;
                 // Keeps the heading in [0, 2π] after one step's turn.
                 if (currentDir > (float) Math.PI * 2)
