@@ -41,8 +41,7 @@ namespace PrettyCurves
                     {
                         // The first point borrows the first segment's normal since it has no
                         // incoming segment.
-                        var d = points[1] - points[0];
-                        p = d.PerpendicularRight;
+                        p = (points[1] - points[0]).PerpendicularRight;
                     }
                     else
                     {
